@@ -16,10 +16,8 @@ namespace DTALauncherUpdater
 
                 for (int i = 0; i < args.GetLength(0); i++)
                 {
-                    // The uppercased copy is discarded, so args[i] keeps its original casing and
-                    // the check below matches only the exact spelling "-IAmADeveloper".
-                    args[i].ToUpper(CultureInfo.GetCultureInfo("fi-FI"));
-                    if (args[i] == "-IAmADeveloper") iAmADeveloper = true;
+                    args[i] = args[i].ToUpper(CultureInfo.GetCultureInfo("fi-FI"));
+                    if (args[i] == "-IAMADEVELOPER") iAmADeveloper = true;
                 }
 
                 Console.WriteLine("The Dawn of the Tiberium Age Launcher Updater");
@@ -106,13 +104,9 @@ namespace DTALauncherUpdater
                     Console.WriteLine("Launcher succesfully updated. Starting launcher..");
 
                     Process process = new Process();
-                    // A relative name with UseShellExecute off is resolved against the working
-                    // directory, not startupPath, so this only finds the file when the updater is
-                    // started from its own folder.
-                    process.StartInfo.FileName = "DTA_Launcher.exe";
+                    process.StartInfo.FileName = startupPath + "DTA_Launcher.exe";
                     process.StartInfo.UseShellExecute = false;
-                    // The flag is passed on in lowercase, unlike the spelling this program
-                    // accepts.
+                    // The flag is passed on in lowercase.
                     if (iAmADeveloper) process.StartInfo.Arguments = "-iamadeveloper";
                     process.Start();
 

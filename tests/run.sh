@@ -20,7 +20,7 @@ result() {
 }
 
 fresh; update; echo old > "$dir/Launcher.exe"; echo status > "$dir/cncnetstatus"
-run -IAmADeveloper
+out=$(cd / && echo | mono "$dir/DTALauncherUpdater.exe" -iamadeveloper 2>&1); rc=$?
 [ $rc = 0 ] && cmp -s "$root/stubs/launcher.sh" "$dir/DTA_Launcher.exe" && [ ! -e "$dir/Launcher.exe" ] \
     && [ ! -e "$dir/Launcher.exe_u" ] && [ ! -e "$dir/cncnetstatus" ] \
     && [[ $out == *"started with arguments: -iamadeveloper"* ]]
