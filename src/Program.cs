@@ -49,11 +49,19 @@ namespace DTALauncherUpdater
                                     // Only processes whose product name matches are killed, so an
                                     // unrelated program also named "Launcher" is left running.
                                     // MainModule can throw for processes this one cannot inspect,
-                                    // and the catch below then stops checking the remaining ones.
-                                    if (processByName[i].MainModule.FileVersionInfo.ProductName.Contains("The Dawn of the Tiberium Age"))
+                                    // and ProductName can be null; such a process is reported and skipped.
+                                    try
                                     {
-                                        processByName[i].Kill();
-                                        Console.WriteLine("Launcher terminated, proceeding..");
+                                        if (processByName[i].MainModule.FileVersionInfo.ProductName.Contains("The Dawn of the Tiberium Age"))
+                                        {
+                                            processByName[i].Kill();
+                                            processByName[i].WaitForExit();
+                                            Console.WriteLine("Launcher terminated, proceeding..");
+                                        }
+                                    }
+                                    catch
+                                    {
+                                        Console.WriteLine("Failed to terminate launcher! Proceeding update..");
                                     }
                                 }
                             }
@@ -74,8 +82,16 @@ namespace DTALauncherUpdater
                             {
                                 for (int i = 0; i < processByName.GetLength(0); i++)
                                 {
-                                    processByName[i].Kill();
-                                    Console.WriteLine("Launcher terminated, proceeding..");
+                                    try
+                                    {
+                                        processByName[i].Kill();
+                                        processByName[i].WaitForExit();
+                                        Console.WriteLine("Launcher terminated, proceeding..");
+                                    }
+                                    catch
+                                    {
+                                        Console.WriteLine("Failed to terminate launcher! Proceeding update..");
+                                    }
                                 }
                             }
                         }
