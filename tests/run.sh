@@ -9,7 +9,7 @@ trap 'kill "${pids[@]}" 2>/dev/null; rm -rf "${dirs[@]}"' EXIT
 
 fresh() { dir=$(mktemp -d); dirs+=("$dir"); cp "$root/bin/Release/net48/DTALauncherUpdater.exe" "$dir"; }
 update() { cp "$root/stubs/launcher.sh" "$dir/Launcher.exe_u"; }
-run() { out=$(cd "$dir" && echo | mono DTALauncherUpdater.exe "$@" 2>&1); rc=$?; }
+run() { out=$(cd "$dir" && echo | mono DTALauncherUpdater.exe 2>&1); rc=$?; }
 # A copy of sleep, so that the updater sees a running process of that name.
 start() { cp /bin/sleep "$dir/$1"; "$dir/$1" 60 & pid=$!; pids+=("$pid"); }
 # 137 when the updater killed it (SIGKILL), 143 when it was still running for this SIGTERM.
